@@ -1,0 +1,10 @@
+namespace ValmeRio.ASPNET.Components.com.valmerio.www {
+    using System.Web.Services;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public delegate void IsDemoExpiredCompletedEventHandler(object sender, IsDemoExpiredCompletedEventArgs e);
+}
