@@ -19,7 +19,7 @@ namespace ValmeRio.ASPNET.Components
 	public sealed class EmailAddressValidator: Component
 	{
 		private const int DNS_TIMEOUT = 1 * 1000;
-		private const int SMTP_TIMEOUT = 30 * 1000;
+		private const int SMTP_TIMEOUT = 30;
 		/// <summary>
 		/// Minutes; Init turns it into m_tMXCashTimeOut, so 30 means the cache is cleared about
 		/// every half hour.
@@ -449,6 +449,7 @@ namespace ValmeRio.ASPNET.Components
 								LogMessageString("Connecting to " + _mx.Name + "...");
 								sm = new SmtpMailer(SmtpFromDomain, SmtpFromEmail);
 								sm.SmtpTimeOut = m_nSmtpTimeOut;
+								sm.NumberOfRetry = m_nRetry;
 								
 
 								TcpClientExtended tcpConnection = sm.IsSMTPResponding(_mx.Name);
@@ -507,6 +508,7 @@ namespace ValmeRio.ASPNET.Components
 
 						sm = new SmtpMailer(SmtpFromDomain, SmtpFromEmail);
 						sm.SmtpTimeOut = m_nSmtpTimeOut;
+						sm.NumberOfRetry = m_nRetry;
 						
 						TcpClientExtended tcpConnection = sm.IsSMTPResponding(domainName);
 
