@@ -11,7 +11,7 @@ namespace LicenseService
 {
     public static class LicenseServer
     {
-        public const string DEFAULT_PREFIX = "http://localhost:18080/";
+        private const string DEFAULT_PREFIX = "http://localhost:18080/";
         private const string SOAP_NAMESPACE = "http://tempuri.org/";
 
         /// <summary>
