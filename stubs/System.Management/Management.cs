@@ -2,7 +2,6 @@
 // Mono's own System.Management throws NotImplementedException. It holds only the members that
 // src/KMachineInfo.cs calls. No machine here has WMI classes, so GetInstances() finds no instances.
 using System.Collections;
-using System.Collections.Generic;
 
 namespace System.Management
 {
@@ -20,11 +19,9 @@ namespace System.Management
 
     public class ManagementObjectCollection : IEnumerable
     {
-        private readonly List<ManagementObject> m_Objects = new List<ManagementObject>();
-
         public IEnumerator GetEnumerator()
         {
-            return m_Objects.GetEnumerator();
+            return new ManagementObject[0].GetEnumerator();
         }
     }
 
@@ -45,25 +42,21 @@ namespace System.Management
 
     public class PropertyDataCollection
     {
-        private readonly Dictionary<string, PropertyData> m_Properties = new Dictionary<string, PropertyData>(StringComparer.OrdinalIgnoreCase);
-
+        /// <summary>
+        /// No WMI property is known here, so every name is not found.
+        /// </summary>
         public PropertyData this[string propertyName]
         {
-            get
-            {
-                PropertyData oProperty;
-                if (!m_Properties.TryGetValue(propertyName, out oProperty))
-                {
-                    throw new ManagementException("Not found");
-                }
-                return oProperty;
-            }
+            get { throw new ManagementException("Not found"); }
         }
     }
 
     public class PropertyData
     {
-        public object Value { get; set; }
+        public object Value
+        {
+            get { return null; }
+        }
     }
 
     public class ManagementException : SystemException
