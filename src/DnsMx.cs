@@ -145,6 +145,8 @@ namespace ValmeRio.ASPNET.Components
 					int rsz = sz + sz*srvList.AddrCount;
 					ptrDNS = Marshal.AllocCoTaskMem(rsz);
 					Marshal.StructureToPtr(srvList, ptrDNS, false);
+					// The struct holds room for one address only, so all of them are copied after the count.
+					Marshal.Copy(srvList.AddrArray, 0, IntPtr.Add(ptrDNS, sz), srvList.AddrCount);
 				}
 				else
 				{
@@ -159,6 +161,8 @@ namespace ValmeRio.ASPNET.Components
 			// BYPASS_CACHE sends the query even when a cached answer exists, so results reflect
 			// current DNS data.
 			iError = DnsQueryWithDNSServer(ref domain,QueryTypes.DNS_TYPE_MX,QueryOptions.DNS_QUERY_BYPASS_CACHE,ptrDNS,ref ptrRecord,0);
+			// FreeCoTaskMem ignores a zero pointer, so this is safe when no server was named.
+			Marshal.FreeCoTaskMem(ptrDNS);
 
 			if(iError != 0)
 			{
@@ -186,8 +190,9 @@ namespace ValmeRio.ASPNET.Components
 					// Follows the native linked list until a null next pointer.
 					ptrHolder = oRecord.pNext;
 				}
-				// Releases the native record list; the managed copies built above stay valid.
-				DnsRecordListFree(ptrRecord,0);
+				// Releases the native record list (free type 1, DnsFreeRecordList); the managed copies
+				// built above stay valid.
+				DnsRecordListFree(ptrRecord,1);
 			}
 			return oRecords;
 		}

@@ -48,7 +48,8 @@ namespace ValmeRio.ASPNET.Components
 		private static DateTime m_tStartTime = DateTime.Now;
 		/// <summary>
 		/// MX records keyed by domain name and shared by all instances, so a reset from any
-		/// instance with caching on clears the cache for all of them.
+		/// instance with caching on clears the cache for all of them. It and m_tStartTime are read
+		/// and changed only under lock(m_Domains).
 		/// </summary>
 		private static DomainList m_Domains = new DomainList();
 		public event EmailValidationEventHandler EmailValidationCompleteEvent;
@@ -326,10 +327,9 @@ namespace ValmeRio.ASPNET.Components
 
 			bool bIsValid = false;
 
-			// Starts at the requested level, and the checks below overwrite it with the deepest
-			// level actually reached. A blocklist hit, a trusted domain or a syntax failure leaves
-			// it at the requested level.
-			m_validatedLevel = m_ValidateLevel;
+			// Starts at None, and the checks below overwrite it with the deepest level actually
+			// reached. A blocklist hit, a trusted domain or a syntax failure leaves it at None.
+			m_validatedLevel = ValidationLevels.None;
 
 			LogMessageString("Checking in Bad Email Address List");
 			bIsValid = !IsInBadEmailAddressList(emailAddress);
@@ -348,13 +348,12 @@ namespace ValmeRio.ASPNET.Components
 			// with no @ gives an empty domain name.
 			Regex parser = new Regex(@"(?<user>[^@]+)@(?<host>.+)");
 			string domainName = parser.Match(emailAddress).Groups["host"].Value.ToString();
-			// A trusted domain returns true at once. This skips the syntax, DNS and SMTP checks
-			// and ignores the blocklist result above.
+			// A trusted domain returns the blocklist result above at once, skipping the syntax,
+			// DNS and SMTP checks.
 			bool bValid = IsInMailBoxDomainList(domainName);
 			if(bValid)
 			{
 				LogMessageString("Found in MailBox domain List");
-				bIsValid = true;
 				return bIsValid;
 			}
 			else
@@ -391,30 +390,33 @@ namespace ValmeRio.ASPNET.Components
 					
 					if(UseMXCach)
 					{	
-						// A cache entry starts with null records. A lookup that returns null
-						// leaves it null, so that domain is looked up again on the next call.
-						if(m_Domains[domainName] == null)
+						lock(m_Domains)
 						{
-							_dom = new Domain();
-							_dom.Name = domainName;
-							_dom.MXRecords = null;
-							m_Domains.Add(_dom);
-						}
-
-						if(m_Domains[domainName].MXRecords == null)
-						{
-							mx = DnsMx.GetMXRecords(domainName, DnsServer);
-							if(mx != null)
+							// A cache entry starts with null records. A lookup that returns null
+							// leaves it null, so that domain is looked up again on the next call.
+							if(m_Domains[domainName] == null)
 							{
-								m_Domains[domainName].MXRecords = mx;
-								mx.Sort();
+								_dom = new Domain();
+								_dom.Name = domainName;
+								_dom.MXRecords = null;
+								m_Domains.Add(_dom);
 							}
-						}
-						else
-						{
-							mx = m_Domains[domainName].MXRecords;
-						}
 
+							if(m_Domains[domainName].MXRecords == null)
+							{
+								mx = DnsMx.GetMXRecords(domainName, DnsServer);
+								if(mx != null)
+								{
+									m_Domains[domainName].MXRecords = mx;
+									mx.Sort();
+								}
+							}
+							else
+							{
+								mx = m_Domains[domainName].MXRecords;
+							}
+
+						}
 					}
 					else
 					{
@@ -526,8 +528,6 @@ namespace ValmeRio.ASPNET.Components
 								{
 									m_validatedLevel = ValidationLevels.MailBox;
 									bIsValid = true;
-									SmtpTranscript += sm.SmtpTranscript;
-									LogMessageString("MailBox Validation Completed");
 								}
 								else
 								{
@@ -610,26 +610,29 @@ namespace ValmeRio.ASPNET.Components
 			MXRecordList mx = null;
 			if(UseMXCach == true)
 			{
-				if(m_Domains[DomainName] == null)
+				lock(m_Domains)
 				{
-					Domain d = new Domain();
-					d.Name = DomainName;
-					d.MXRecords = null;
-					m_Domains.Add(d);
-				}
-
-				if(m_Domains[DomainName].MXRecords == null)
-				{
-					mx = DnsMx.GetMXRecords(DomainName, DnsServer);
-					m_Domains[DomainName].MXRecords = mx;
-					if(mx != null)
+					if(m_Domains[DomainName] == null)
 					{
-						mx.Sort();
+						Domain d = new Domain();
+						d.Name = DomainName;
+						d.MXRecords = null;
+						m_Domains.Add(d);
 					}
-				}
-				else
-				{
-					mx = m_Domains[DomainName].MXRecords;
+
+					if(m_Domains[DomainName].MXRecords == null)
+					{
+						mx = DnsMx.GetMXRecords(DomainName, DnsServer);
+						m_Domains[DomainName].MXRecords = mx;
+						if(mx != null)
+						{
+							mx.Sort();
+						}
+					}
+					else
+					{
+						mx = m_Domains[DomainName].MXRecords;
+					}
 				}
 			}
 			else
@@ -649,7 +652,7 @@ namespace ValmeRio.ASPNET.Components
 		{
 			m_nDnsTimeOut = DNS_TIMEOUT;
 			m_strDnsServer = null;
-			m_strEmailSyntaxPattern = "(?<user>^([a-zA-Z][a-zA-Z0-9_\\-\\.]+[a-zA-Z0-9_]))@(?<host>((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([a-zA-Z0-9\\-]+\\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\\]?)$)";
+			m_strEmailSyntaxPattern = "(?<user>^([a-zA-Z0-9]([a-zA-Z0-9_\\-\\.]*[a-zA-Z0-9_])?))@(?<host>((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([a-zA-Z0-9\\-]+\\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\\]?)$)";
 			// Sent in the HELO greeting.
 			m_strSmtpFromDomain = Dns.GetHostName().ToString();
 			m_strSmtpFromEmail = "";
@@ -664,7 +667,7 @@ namespace ValmeRio.ASPNET.Components
 			m_strMailBoxDomains = null;
 
 			EmailValidationCompleteEvent = null;
-			m_validatedLevel = m_ValidateLevel;
+			m_validatedLevel = ValidationLevels.None;
 		}
 		
 		/// <summary>
@@ -758,29 +761,32 @@ namespace ValmeRio.ASPNET.Components
 			bool bReturnValue = false;
 			if(UseMXCach)
 			{ 
-				if(DateTime.Now.Subtract(m_tStartTime).TotalMinutes >= m_tMXCashTimeOut.TotalMinutes)
+				lock(m_Domains)
 				{
-					foreach(Domain _d in m_Domains)
+					if(DateTime.Now.Subtract(m_tStartTime).TotalMinutes >= m_tMXCashTimeOut.TotalMinutes)
 					{
-						if(_d.MXRecords != null)
+						foreach(Domain _d in m_Domains)
 						{
-							if(_d.MXRecords.Count > 0)
+							if(_d.MXRecords != null)
 							{
-								_d.MXRecords.RemoveRange(0, _d.MXRecords.Count);
-							}							
-						}
-					}					
+								if(_d.MXRecords.Count > 0)
+								{
+									_d.MXRecords = null;
+								}							
+							}
+						}					
 
-					if(m_Domains.Count > 0)
-					{
-						m_Domains.RemoveRange(0, m_Domains.Count);
+						if(m_Domains.Count > 0)
+						{
+							m_Domains.RemoveRange(0, m_Domains.Count);
+						}
+						m_tStartTime = DateTime.Now;
+						bReturnValue = true;
 					}
-					m_tStartTime = DateTime.Now;
-					bReturnValue = true;
-				}
-				else
-				{
-					bReturnValue = false;
+					else
+					{
+						bReturnValue = false;
+					}
 				}
 			}
 			else

@@ -41,11 +41,11 @@ namespace ValmeRio.ASPNET.Components
 
 		/// <summary>
 		/// Any reply whose first character is 1, 2 or 3 counts as success, so 4xx and 5xx replies
-		/// fail. A null reply throws ArgumentNullException from Regex.IsMatch.
+		/// fail, and so does a null reply from a closed connection.
 		/// </summary>
 		private bool IsOk(string response)
 		{
-			return Regex.IsMatch(response, "^(1|2|3)");
+			return response != null && Regex.IsMatch(response, "^(1|2|3)");
 		}
 		
 		/// <summary>
@@ -103,6 +103,7 @@ namespace ValmeRio.ASPNET.Components
 			transcript += "[" + DateTime.Now.ToString("HH:mm:ss:ff") + "] " + response + "\r\n";
 			if(!IsOk(response))
 			{
+				SmtpTranscript += transcript;
 				return false;
 			}
 
@@ -139,6 +140,7 @@ namespace ValmeRio.ASPNET.Components
 			transcript += "[" + DateTime.Now.ToString("HH:mm:ss:ff") + "] " + response + "\r\n";
 			if(!IsOk(response))
 			{
+				SmtpTranscript += transcript;
 				return false;
 			}
 			
@@ -297,6 +299,8 @@ namespace ValmeRio.ASPNET.Components
 				}
 				else
 				{
+					srRead.Close();
+					SMTPServer.Close();
 					return null;
 				}
 			}

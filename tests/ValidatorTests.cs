@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading.Tasks;
 using LicenseService;
 using ValmeRio.ASPNET.Components.Properties;
 using Xunit;
@@ -63,6 +64,11 @@ namespace ValmeRio.ASPNET.Components.Tests
             Assert.False(validator.Validate("alice@@example"));
             Assert.Contains("Syntax is not correct.", validator.SmtpTranscript);
             Assert.False(validator.Validate(""));
+
+            foreach (string address in new[] { "ab@example.com", "1alice@example.com", "alice@example.museum" })
+            {
+                Assert.True(validator.Validate(address), address);
+            }
         }
 
         [Fact]
@@ -117,6 +123,40 @@ namespace ValmeRio.ASPNET.Components.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void MXCacheResetIsSafeWhileOtherCallsUseTheCache()
+        {
+            var cache = (DomainList)typeof(EmailAddressValidator).GetField("m_Domains", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var records = new MXRecordList();
+            records.Add(new MXRecord { Name = "mx.cached.example", Priority = 10 });
+            cache.Add(new Domain { Name = "cached.example", MXRecords = records });
+
+            var validator = NewValidator();
+            validator.UseMXCach = true;
+            validator.ValidationLevel = ValidationLevels.Syntex;
+            MXRecordList handedOut = validator.GetMXRecords("cached.example");
+            validator.MXCashTimeOut = 0;
+            validator.Validate("alice@example.com");
+            Assert.Single(handedOut);
+            Assert.Null(cache["cached.example"]);
+
+            // One thread fills the cache (the lookup itself throws off Windows) while another resets it.
+            Task filling = Task.Run(() =>
+            {
+                var lookup = NewValidator();
+                lookup.UseMXCach = true;
+                for (int i = 0; i < 20000; i++)
+                {
+                    Assert.Throws<NotSupportedException>(() => lookup.GetMXRecords("d" + i % 50 + ".example"));
+                }
+            });
+            while (!filling.IsCompleted)
+            {
+                validator.Validate("alice@example.com");
+            }
+            filling.Wait();
         }
 
         [Fact]
