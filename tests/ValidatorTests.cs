@@ -126,7 +126,7 @@ namespace ValmeRio.ASPNET.Components.Tests
         }
 
         [Fact]
-        public void MXCacheResetIsSafeWhileOtherCallsUseTheCache()
+        public async Task MXCacheResetIsSafeWhileOtherCallsUseTheCache()
         {
             var cache = (DomainList)typeof(EmailAddressValidator).GetField("m_Domains", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             var records = new MXRecordList();
@@ -156,7 +156,7 @@ namespace ValmeRio.ASPNET.Components.Tests
             {
                 validator.Validate("alice@example.com");
             }
-            filling.Wait();
+            await filling;
         }
 
         [Fact]
