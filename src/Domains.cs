@@ -62,7 +62,7 @@ namespace ValmeRio.ASPNET.Components
 						return(d);
 					}
 				}
-				return((Domain)null);
+				return null;
 			}
 			set
 			{

@@ -347,7 +347,7 @@ namespace ValmeRio.ASPNET.Components
 			// Takes the text after the first @ as the host, so "a@b@c" gives "b@c". An address
 			// with no @ gives an empty domain name.
 			Regex parser = new Regex(@"(?<user>[^@]+)@(?<host>.+)");
-			string domainName = parser.Match(emailAddress).Groups["host"].Value.ToString();
+			string domainName = parser.Match(emailAddress).Groups["host"].Value;
 			// A trusted domain returns the blocklist result above at once, skipping the syntax,
 			// DNS and SMTP checks.
 			bool bValid = IsInMailBoxDomainList(domainName);
@@ -506,9 +506,7 @@ namespace ValmeRio.ASPNET.Components
 					{
 						LogMessageString("Connecting to " + domainName + "...");
 						
-						SmtpMailer sm = null;
-
-						sm = new SmtpMailer(SmtpFromDomain, SmtpFromEmail);
+						SmtpMailer sm = new SmtpMailer(SmtpFromDomain, SmtpFromEmail);
 						sm.SmtpTimeOut = m_nSmtpTimeOut;
 						sm.NumberOfRetry = m_nRetry;
 						
@@ -550,13 +548,6 @@ namespace ValmeRio.ASPNET.Components
 						}
 					}
 				}
-				else
-				{
-					if(bIsValid == false)
-					{
-						bIsValid = false;							
-					}
-				}				
 			}
 			else
 			{
@@ -654,7 +645,7 @@ namespace ValmeRio.ASPNET.Components
 			m_strDnsServer = null;
 			m_strEmailSyntaxPattern = "(?<user>^([a-zA-Z0-9]([a-zA-Z0-9_\\-\\.]*[a-zA-Z0-9_])?))@(?<host>((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([a-zA-Z0-9\\-]+\\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\\]?)$)";
 			// Sent in the HELO greeting.
-			m_strSmtpFromDomain = Dns.GetHostName().ToString();
+			m_strSmtpFromDomain = Dns.GetHostName();
 			m_strSmtpFromEmail = "";
 			m_nSmtpTimeOut = SMTP_TIMEOUT;
 			m_strSmtpTranscript = "";

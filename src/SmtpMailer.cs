@@ -242,8 +242,7 @@ namespace ValmeRio.ASPNET.Components
 				// ms. LingerOption takes seconds, hence the unscaled value.
 				SMTPServer.ReceiveTimeout = m_SmtpTimeOut * ONE_SECOND_TIME;
 				SMTPServer.ConnectionTimeOut = m_SmtpTimeOut * ONE_SECOND_TIME;
-				LingerOption l = new LingerOption(true, m_SmtpTimeOut);
-				SMTPServer.LingerState = l;
+				SMTPServer.LingerState = new LingerOption(true, m_SmtpTimeOut);
 				SMTPServer.Connect(smtpServer, SMTP_PORT);
 			}
 			catch(ConnectionTimeoutException ctoe)
@@ -263,7 +262,6 @@ namespace ValmeRio.ASPNET.Components
 
 			try
 			{
-				SMTPServer.GetStream();
 				srRead = new StreamReader(SMTPServer.GetStream());
 
 				response = null;
