@@ -97,7 +97,7 @@ namespace ValmeRio.ASPNET.Components
 		}
 
 		/// <summary>
-		/// Gets or Sets the dimes the engine will retry for TCP data
+		/// Gets or Sets the times the engine will retry for TCP data
 		/// </summary>
 		internal int NumberOfRetry
 		{
@@ -142,7 +142,7 @@ namespace ValmeRio.ASPNET.Components
 		}
 
 		/// <summary>
-		/// Gets or Sets the email syntex pattern, to validate emails against, in .NET Regular Expression format
+		/// Gets or Sets the email syntax pattern, to validate emails against, in .NET Regular Expression format
 		/// </summary>
 		public string EmailSyntaxPattern
 		{

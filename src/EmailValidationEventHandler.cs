@@ -1,7 +1,7 @@
 namespace ValmeRio.ASPNET.Components
 {
 	/// <summary>
-	/// Signature for handlers that receive each validation step's ValidateEmailEventArgs.
+	/// Signature for handlers of EmailValidationCompleteEvent, which receive one address's result.
 	/// </summary>
 	public delegate void EmailValidationEventHandler(object sender, ValidateEmailEventArgs e);
 }

@@ -3,8 +3,8 @@ using System;
 namespace ValmeRio.ASPNET.Components
 {
 	/// <summary>
-	/// Carries one address through a validation step; handlers can set Cancel to stop further
-	/// checks and read IsValid and SmtpTranscript for the outcome.
+	/// Carries one address and its result to EmailValidationCompleteEvent; handlers read IsValid and
+	/// SmtpTranscript for the outcome and can set Cancel to stop before the next address.
 	/// </summary>
 	public class ValidateEmailEventArgs : EventArgs 
 	{
