@@ -350,8 +350,8 @@ namespace ValmeRio.ASPNET.Components
 			string domainName = parser.Match(emailAddress).Groups["host"].Value;
 			// A trusted domain returns the blocklist result above at once, skipping the syntax,
 			// DNS and SMTP checks.
-			bool bValid = IsInMailBoxDomainList(domainName);
-			if(bValid)
+			bool bIsMailBoxDomain = IsInMailBoxDomainList(domainName);
+			if(bIsMailBoxDomain)
 			{
 				LogMessageString("Found in MailBox domain List");
 				return bIsValid;
