@@ -756,17 +756,6 @@ namespace ValmeRio.ASPNET.Components
 				{
 					if(DateTime.Now.Subtract(m_tStartTime).TotalMinutes >= m_tMXCashTimeOut.TotalMinutes)
 					{
-						foreach(Domain _d in m_Domains)
-						{
-							if(_d.MXRecords != null)
-							{
-								if(_d.MXRecords.Count > 0)
-								{
-									_d.MXRecords = null;
-								}							
-							}
-						}					
-
 						if(m_Domains.Count > 0)
 						{
 							m_Domains.RemoveRange(0, m_Domains.Count);
